@@ -899,7 +899,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
 
             // On an experiment switch, platforms that belong only to the experiment (V1) are
             // hidden, so they do not show up as available while the switch runs.
-            IPlatformObject[] platforms = ProjectExperimentHelper.GetAllPlatformObjectsFromExperiment(m_FeatureManager, e.CurrentProjectOrExperiment as IDSExperiment);
+            IPlatformObject[] platforms = ProjectExperimentHelper.GetAllPlatformObjectsFromExperiment(m_FeatureManager, e.CurrentProjectOrExperiment as IDSExperiment).ToArray();
 
             foreach (IPlatformProperties platform in platforms)
             {
@@ -980,7 +980,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
                {
                   // Otherwise the platform is removed only if it has become obsolete. The
                   // notification result reports whether that removal happened.
-                  bool removed = PlatformHelper.RemovePlatformIfObsolete(checkDevice, m_FeatureManager, removeFromProject: false, removeFromExperiment: false);
+                  bool removed = PlatformHelper.RemovePlatformIfObsolete(checkDevice, m_FeatureManager, experimentClosing: false, projectClosing: false);
                   e.Result = (true == removed) ? TransitionResult.OK : TransitionResult.Failed;
                }
             }

@@ -460,7 +460,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
                         if (pe != null)
                         {
                             //The ProvideWizardPages method of IDSProjectExperimentSupport provides the pages related to the current the experiment's component that are needed by the navigator tree.
-                            pe.ProvideWizardPages((WizardType)wizardPurpose, out IUnknowns unknowns, out ILongs ids);
+                            pe.ProvideWizardPages((WizardType)wizardPurpose, out Unknowns unknowns, out Longs ids);
                             if (unknowns != null && ids != null)
                             {
                                 // Pairs ids with pages by index and ignores extra entries in the

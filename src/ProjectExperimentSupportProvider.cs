@@ -8,6 +8,7 @@ using torneTec.InterfaceDefinitions.PlatformManagement;
 using torneTec.ProjectExperimentInternalLib5;
 using torneTec.Common.InterfaceDefinitions.DeviceInterfacesEnums;
 using DeviceInterfacesLib = torneTec.Common.InterfaceDefinitions.DeviceInterfacesLib;
+using NavigatorItems = torneTec.Common.ComBase.NavigatorItems;
 
 namespace torneTec.PlatformManagement.FeatureProvider
 {
@@ -1191,7 +1192,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
                     // the project.
                     if (ProjectExperimentHelper.IsPlatformInExperiment(po))
                     {//within a project the experiment references clones of the global items in the project; the clones will lost knowleadge about our hash list in the ProjectAndExperimentSupport.
-                        IDSNavigatorItem4 niInExperiment = ProjectExperimentHelper.GetPlatformObjectsNavigatorItemInExperiment(po, ProjectExperimentHelper.GetActiveExperiment(), ItemType.itBoard) as IDSNavigatorItem4;
+                        IDSNavigatorItem4 niInExperiment = ProjectExperimentHelper.GetPlatformObjectsNavigatorItemInExperiment(po, ProjectExperimentHelper.GetActiveExperiment(), (int)ItemType.itBoard) as IDSNavigatorItem4;
                         ProjectExperimentHelper.GetActiveExperiment().RemoveItem(niInExperiment);
                     }
                     ProjectExperimentHelper.GetActiveProject().RemoveItem(globalItem);
@@ -1202,7 +1203,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
             {
                 // Experiment-only removal leaves any project item with the same platform
                 // untouched.
-                IDSNavigatorItem4 niInExperiment = ProjectExperimentHelper.GetPlatformObjectsNavigatorItemInExperiment(po, ProjectExperimentHelper.GetActiveExperiment(), ItemType.itBoard) as IDSNavigatorItem4;
+                IDSNavigatorItem4 niInExperiment = ProjectExperimentHelper.GetPlatformObjectsNavigatorItemInExperiment(po, ProjectExperimentHelper.GetActiveExperiment(), (int)ItemType.itBoard) as IDSNavigatorItem4;
                 ProjectExperimentHelper.GetActiveExperiment().RemoveItem(niInExperiment);
             }
         }
@@ -1217,11 +1218,11 @@ namespace torneTec.PlatformManagement.FeatureProvider
         {
             if (fromProject)
             {
-                return ProjectExperimentHelper.GetPlatformItemFromActiveProject(mpMember.PoName, ItemType.itBoardGroup);
+                return ProjectExperimentHelper.GetPlatformItemFromActiveProject(mpMember.PoName, (int)ItemType.itBoardGroup);
             }
             else
             {
-                return ProjectExperimentHelper.GetPlatformItemFromActiveExperiment(mpMember.PoName, ItemType.itBoardGroup);
+                return ProjectExperimentHelper.GetPlatformItemFromActiveExperiment(mpMember.PoName, (int)ItemType.itBoardGroup);
             }
         }
 
@@ -1235,11 +1236,11 @@ namespace torneTec.PlatformManagement.FeatureProvider
         {
             if (fromProject)
             {
-                return ProjectExperimentHelper.GetPlatformItemFromActiveProject(platform.PoName, ItemType.itBoard);
+                return ProjectExperimentHelper.GetPlatformItemFromActiveProject(platform.PoName, (int)ItemType.itBoard);
             }
             else
             {
-                return ProjectExperimentHelper.GetPlatformItemFromActiveExperiment(platform.PoName, ItemType.itBoard);
+                return ProjectExperimentHelper.GetPlatformItemFromActiveExperiment(platform.PoName, (int)ItemType.itBoard);
             }
         }
 
