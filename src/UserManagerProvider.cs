@@ -389,6 +389,8 @@ namespace torneTec.PlatformManagement.FeatureProvider
                         stream.NewSection(sections[idx]);
                         // and go deeper into the subs
                         ret = SetDataForSection(sections, ++idx, data);
+                        // close the section again
+                        stream.CloseSection();
                     }
                 }
                 else

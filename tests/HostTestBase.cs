@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using torneTec.HostStandIn;
+using torneTec.InterfaceDefinitions.PlatformManagement;
 using torneTec.PlatformManagement.Example;
 using Xunit;
 
@@ -42,6 +43,30 @@ namespace torneTec.PlatformManagement.Tests
         protected T Feature<T>(string name)
         {
             return (T)Host.GetFeature(name);
+        }
+
+        protected Platform Platform(string name)
+        {
+            return (Platform)Host.Platforms.GetPlatformObject(name);
+        }
+
+        protected Project ActiveProject { get { return Host.ProjectManager.ActiveProject; } }
+        protected Experiment ActiveExperiment { get { return ActiveProject.ActiveExperiment; } }
+
+        protected NavigatorItem ProjectItem(string name) { return ActiveProject.FindByName(name); }
+        protected NavigatorItem ExperimentItem(string name) { return ActiveExperiment.FindByName(name); }
+
+        protected static int Membership(Platform platform)
+        {
+            object value;
+            platform.GetProperty(PlatformProperty.ProjectExperimentMembership, out value);
+            return (int)value;
+        }
+
+        /// <summary>Makes a platform and adds it through the Add Platform wizard of the menu.</summary>
+        protected void AddThroughWizard(string name, string type, bool global)
+        {
+            Run("platform " + name + " " + type + ";menu", type + " " + name, global ? "y" : "n", "");
         }
 
         public void Dispose()
