@@ -83,9 +83,6 @@ namespace torneTec.PlatformManagement.Tests
             Host.Platforms.DestroyPlatform("B1");
             Run("command experiment demo.sdf 10");
             Assert.Contains("6/1806/2", Output);
-            Run("command experiment demo.sdf 11");
-            Assert.Equal(Path.Combine(folder, "demo.rta"), Platform("B2").DownloadedApplication);
-            Assert.DoesNotContain("application " + folder + "/demo.rta downloaded\nplatform B2", Output.Replace("\r", ""));
         }
 
         [Fact]

@@ -63,10 +63,10 @@ namespace torneTec.PlatformManagement.Tests
             return (int)value;
         }
 
-        /// <summary>Makes a platform and adds it through the Add Platform wizard of the menu.</summary>
+        /// <summary>Makes a platform when missing and adds it through the Add Platform wizard of the menu.</summary>
         protected void AddThroughWizard(string name, string type, bool global)
         {
-            Run("platform " + name + " " + type + ";menu", type + " " + name, global ? "y" : "n", "");
+            Run((Host.Platforms.GetPlatformObject(name) == null ? "platform " + name + " " + type + ";" : "") + "menu", type + " " + name, global ? "y" : "n", "");
         }
 
         public void Dispose()

@@ -30,9 +30,13 @@ namespace torneTec.HostStandIn
             }
         }
 
-        /// <summary>Makes a platform and announces it.</summary>
+        /// <summary>Makes a platform with a new name and announces it.</summary>
         public Platform CreatePlatform(string name, PlatformType type, bool simulated, string hexFile, IEnumerable<string> menuEntries)
         {
+            if (GetPlatformObject(name) != null)
+            {
+                throw new ArgumentException("platform " + name + " exists");
+            }
             Platform platform = new Platform(name, type, simulated, hexFile, menuEntries);
             m_Platforms[name] = platform;
             m_Host.RaiseNewPlatformObject(new PlatformObjectEventArgs(type, platform));
