@@ -256,7 +256,7 @@ namespace torneTec.Common.MessageHandler.MessageWrapper
             return m_Handler.SubmitMessage(message);
         }
 
-        /// <summary>A context whose message is shown only if the work inside it reports a failure.</summary>
+        /// <summary>A context for the work that the message is about; the stand-in only keeps the message.</summary>
         public MessageWrapperContext CreateLazyContext(BaseMessage message)
         {
             return new MessageWrapperContext(message);

@@ -11,7 +11,7 @@ namespace torneTec.ProjectExperimentInternalLib5
 {
     #region Enums
 
-    public enum UpdateReason { None = 0, Switch = 1 }
+    public enum UpdateReason { Switch = 1 }
 
     public enum WizardType { NewProject = 0, NewExperiment = 1, AddPlatform = 2, ChangePlatform = 3 }
 

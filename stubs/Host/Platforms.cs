@@ -104,15 +104,7 @@ namespace torneTec.HostStandIn
         /// <summary>Kind 1 are the seekers of a platform type; the host makes none.</summary>
         public object GetPlatformObjectsByType(int kind, long platformType)
         {
-            Dictionary<string, IPlatformObject> result = new Dictionary<string, IPlatformObject>();
-            if (kind != 1)
-            {
-                foreach (Platform platform in m_Platforms.Values.Where(p => (long)p.ProvidedPlatformType == platformType))
-                {
-                    result[platform.PoName] = platform;
-                }
-            }
-            return result;
+            return new Dictionary<string, IPlatformObject>();
         }
 
         public IDictionary SupportedPlatforms { get { return m_Supported; } }

@@ -74,11 +74,8 @@ namespace torneTec.HostStandIn
     {
         public abstract object Model { get; }
         public abstract object Controller { get; }
-        public string Style { get; private set; }
-
         public void SetStyle(string style)
         {
-            Style = style;
         }
 
         /// <summary>Shows the page; false when the user cancels.</summary>
