@@ -174,34 +174,27 @@ namespace torneTec.ProjectExperimentInternalLib5
 
     #region Collections
 
-    public class Strings : IEnumerable
+    /// <summary>A COM collection: Add, Count and Item by index.</summary>
+    public class ComCollection<T> : IEnumerable
     {
-        private readonly List<string> m_Items = new List<string>();
+        private readonly List<T> m_Items = new List<T>();
 
-        public void Add(string item) { m_Items.Add(item); }
+        public void Add(T item) { m_Items.Add(item); }
         public int Count { get { return m_Items.Count; } }
-        public string Item(int index) { return m_Items[index]; }
+        public T Item(int index) { return m_Items[index]; }
         public IEnumerator GetEnumerator() { return m_Items.GetEnumerator(); }
     }
 
-    public class Longs : IEnumerable
+    public class Strings : ComCollection<string>
     {
-        private readonly List<int> m_Items = new List<int>();
-
-        public void Add(int item) { m_Items.Add(item); }
-        public int Count { get { return m_Items.Count; } }
-        public int Item(int index) { return m_Items[index]; }
-        public IEnumerator GetEnumerator() { return m_Items.GetEnumerator(); }
     }
 
-    public class Unknowns : IEnumerable
+    public class Longs : ComCollection<int>
     {
-        private readonly List<object> m_Items = new List<object>();
+    }
 
-        public void Add(object item) { m_Items.Add(item); }
-        public int Count { get { return m_Items.Count; } }
-        public object Item(int index) { return m_Items[index]; }
-        public IEnumerator GetEnumerator() { return m_Items.GetEnumerator(); }
+    public class Unknowns : ComCollection<object>
+    {
     }
 
     #endregion
