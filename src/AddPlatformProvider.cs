@@ -527,7 +527,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
 
                      // update the torneTec::PlatformProperty::ProjectExperimentMembership property
 
-                     UpdatePlatformProjectExperimentMembershipProperty(platformObject, (null != projectItem), (null != experimentItem));
+                     UpdatePlatformProjectExperimentMembershipProperty(platformObject, (null != projectItem), addedToExperiment);
 
                      // Events are raised only after both trees and the membership property have
                      // been updated, so handlers observe the final state.
@@ -1071,7 +1071,6 @@ namespace torneTec.PlatformManagement.FeatureProvider
                   (selectHexFilePage.Model as ISelectHexFileModel).PreSelectedHexFileFunctor = new PreSelectedHexFileGetter(GetPreSelectedHexFile);
                   (selectHexFilePage.Controller as ISelectHexFileController).HexFileValidationFunctor = new HexFileValidationSetter(IsHexFileValid);
 
-                  (m_AddPlatformControl as IPlatformManagementControlEvents).ControlInitialize += new ControlInitializeEvent(AddPlatformProvider_ControlInitialize);
                   (selectHexFilePage as IPlatformManagementControlEvents).ControlApply += new ControlApplyEvent(AddPlatformProvider_ControlApply);
                   (selectHexFilePage as IPlatformManagementControlEvents).ControlCancel += new ControlCancelEvent(AddPlatformProvider_ControlCancel);
                   (selectHexFilePage as IPlatformManagementControlEvents).ControlCleanUp += new ControlCleanUpEvent(AddPlatformProvider_ControlCleanUp);

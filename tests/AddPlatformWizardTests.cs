@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using torneTec.HostStandIn;
 using torneTec.InterfaceDefinitions.PlatformManagement.Automation;
 using torneTec.PlatformManagement.Example;
@@ -49,6 +50,8 @@ namespace torneTec.PlatformManagement.Tests
             Assert.Equal(ConnectionState.Connected, Platform("B1").State);
             Assert.Equal(new[] { "project B1 suspended True", "experiment B1" }, events);
             Assert.False(Host.UpdatesSuspended);
+            object addPage = ((PropertyObject)Feature<IAddPlatformProviderInternal>("AddPlatform").AddPlatformPoInternal).UserControl;
+            Assert.Null(typeof(PageControl).GetField("ControlInitialize", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(addPage));
         }
 
         [Fact]

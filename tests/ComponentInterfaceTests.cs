@@ -129,6 +129,16 @@ namespace torneTec.PlatformManagement.Tests
             Assert.Contains("Add Platform (purpose 2)", Output);
         }
 
+        [Fact]
+        public void APlatformAddedToTheProjectWithoutAnExperimentIsAProjectMemberOnly()
+        {
+            Run("project P;platform B1 SingleBoard");
+            Feature<IAddPlatformProvider>("AddPlatform").AddPlatformToProject(Platform("B1"));
+
+            Assert.NotNull(ProjectItem("B1"));
+            Assert.Equal(3, Membership(Platform("B1")));
+        }
+
         #endregion
 
         #region IProjectExperimentHelper
