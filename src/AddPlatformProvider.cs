@@ -213,11 +213,11 @@ namespace torneTec.PlatformManagement.FeatureProvider
                         string platformDescription = "";
                         System.Collections.IDictionary supportedPlatforms = poAccess.SupportedPlatforms;
                         // The description is taken from index 1 of the supported-platform entry,
-                        // but only when that entry is a string array with at least three elements.
+                        // but only when that entry is a string array with at least two elements.
                         // Otherwise it stays "".
                         if( (supportedPlatforms.Contains(p.ProvidedPlatformType)) && 
                             (supportedPlatforms[p.ProvidedPlatformType] is string[]) &&
-                            (((string[])supportedPlatforms[p.ProvidedPlatformType]).Length >= 3))
+                            (((string[])supportedPlatforms[p.ProvidedPlatformType]).Length >= 2))
                         {
                            platformDescription = ((string[])supportedPlatforms[p.ProvidedPlatformType])[1];
                         }
@@ -536,9 +536,12 @@ namespace torneTec.PlatformManagement.FeatureProvider
                }
             }
          }
-         catch (NullReferenceException)
+         catch (NullReferenceException ex)
          {
-            // nothing todo
+            if (null != m_MessageWrapper)
+            {
+               m_MessageWrapper.Submit(new Messages.IDS_EXCEPTION(ex.Message));
+            }
          }
       }
 
@@ -849,7 +852,14 @@ namespace torneTec.PlatformManagement.FeatureProvider
                gsProvider.GlobalNotification -= new GlobalStateEventHandler(globalStateEvents_GlobalNotification);
             }
 
-            (m_FeatureManager.GetFeature(PlatformManagementConstants.s_FeatureProviderProjectExperimentSupport) as IProjectExperimentSupportEvents).OnProvideWizardPages -= new OnProvideWizardPagesHandler(peEvents_OnProvideWizardPages);
+            IProjectExperimentSupportEvents peEvents = m_FeatureManager.GetFeature(PlatformManagementConstants.s_FeatureProviderProjectExperimentSupport) as IProjectExperimentSupportEvents;
+            peEvents.OnProvideWizardPages -= new OnProvideWizardPagesHandler(peEvents_OnProvideWizardPages);
+            peEvents.OnCommand -= new OnCommandEventHandler(peEventsProvider_OnCommand);
+            peEvents.OnRemoveItem -= new OnRemoveItemHandler(peEventsProvider_OnRemoveItem);
+            peEvents.OnExperimentUpdating -= new OnProjectExperimentUpdateHandler(peEventsProvider_OnExperimentUpdating);
+            peEvents.OnExperimentUpdated -= new OnProjectExperimentUpdateHandler(peEventsProvider_OnExperimentUpdated);
+            peEvents.OnProjectUpdating -= new OnProjectExperimentUpdateHandler(peEventsProvider_OnProjectUpdating);
+            peEvents.OnProjectUpdated -= new OnProjectExperimentUpdateHandler(peEventsProvider_OnProjectUpdated);
 
             // unregisters dialog box for the menu entry
             ICommandManager commManager = m_FeatureManager.Coordinator.CommandManager as ICommandManager;
@@ -1190,7 +1200,6 @@ namespace torneTec.PlatformManagement.FeatureProvider
                      // The returned button is not inspected. The outcome reaches this class
                      // through the control Apply and Cleanup events.
                      IntPtr button = propSheetWrapper.DoModal();
-                     propSheetWrapper.Dispose();
                   }
                   catch (System.Runtime.InteropServices.SEHException exception)
                   {
@@ -1199,13 +1208,22 @@ namespace torneTec.PlatformManagement.FeatureProvider
                   finally
                   {
                      DSPerformanceTimer.ResumeAllTimers();
+                     propSheetWrapper.Dispose();
                   }
+               }
+               else
+               {
+                  propSheetWrapper.Dispose();
                }
             }
 
          }
-         catch (Exception)
+         catch (Exception ex)
          {
+            if (null != m_MessageWrapper)
+            {
+               m_MessageWrapper.Submit(new Messages.IDS_EXCEPTION(ex.Message));
+            }
          }
       }
 
@@ -1422,8 +1440,9 @@ namespace torneTec.PlatformManagement.FeatureProvider
 
                               e.Result = 1;
                            }
-                           catch (Exception)
+                           catch (Exception ex)
                            {
+                              m_MessageWrapper.Submit(new Messages.IDS_EXCEPTION(ex.Message));
                            }
                         }
                      }
@@ -1681,9 +1700,9 @@ namespace torneTec.PlatformManagement.FeatureProvider
                   }
                }
 
-               // The negated flags are written to the Tag object. A former project-only (V3)
-               // member becomes experiment-only (V1).
-               UpdatePlatformProjectExperimentMembershipProperty(e.Tag as IPlatformObject, !projectMember, !experimentMember);
+               // The removed member's items are gone from both trees, so its membership is
+               // cleared (V0) on the Tag object.
+               UpdatePlatformProjectExperimentMembershipProperty(e.Tag as IPlatformObject, false, false);
             }
          }
       }

@@ -134,9 +134,9 @@ namespace torneTec.PlatformManagement.FeatureProvider
                 break;
             }
           }
-          catch (SystemException)
+          catch (SystemException ex)
           {
-
+            m_msgHandler.SubmitMessage(new Messages.IDS_EXCEPTION(ex.Message), null, null);
           }
         }
         else

@@ -80,18 +80,24 @@ namespace torneTec.PlatformManagement.FeatureProvider
                 if (icp != null)
                 {
                     // Unadvise uses the cookie stored when the sink was advised in
-                    // stateEvents_OnConnectToOtherComponents. It acts only on the project manager
-                    // events connection point.
+                    // stateEvents_OnConnectToOtherComponents.
                     icp.Unadvise(m_ProjectManagerEventsCookie);
+                }
+                // The legacy import sink is unadvised with its own cookie.
+                Guid legacyFileImportEventsGuid = typeof(IDSLegacyFileImportEvents).GUID;
+                icpContainer.FindConnectionPoint(ref legacyFileImportEventsGuid, out icp);
+                if (icp != null)
+                {
+                    icp.Unadvise(m_LegacyFileImportEventsCookie);
                 }
             }
         }
 
         private void stateEvents_OnConnectToOtherComponents(object sender, ComponentStateEventArgs e)
         {
-            // The icon provider is fetched in the connect phase, not in Create. All icon code in
-            // this class reads its offsets, and the cast yields null if the feature is missing or
-            // of another type.
+            // The icon provider is fetched in the connect phase, not in Create. The item creation
+            // code in this class reads its offsets, and the cast yields null if the feature is
+            // missing or of another type.
             m_IconProvider = m_FeatureManager.GetFeature("PlatformIcons") as IPlatformIconProvider;
 
             IDSProjectManager4 projectManager = ServiceProviderHelper.ServiceProvider.GetService(typeof(IDSProjectManager).GUID) as IDSProjectManager4;
@@ -299,7 +305,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
                         object target = handler == null ? null : handler.Target;
                         if (target != null)
                         {
-                            string.Format("OnProvideCommands: Unhandled exception ({0}) in {1}.", exception.GetType(), target.ToString());
+                            System.Diagnostics.Trace.WriteLine(string.Format("OnProvideCommands: Unhandled exception ({0}) in {1}.", exception.GetType(), target.ToString()));
                         }
                     }
                 }
@@ -345,7 +351,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
                         object target = handler == null ? null : handler.Target;
                         if (target != null)
                         {
-                            string.Format("OnProvideCommands: Unhandled exception ({0}) in {1}.", exception.GetType(), target.ToString());
+                            System.Diagnostics.Trace.WriteLine(string.Format("OnProvideCommands: Unhandled exception ({0}) in {1}.", exception.GetType(), target.ToString()));
                         }
                     }
                 }
@@ -398,7 +404,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
                         object target = handler == null ? null : handler.Target;
                         if (target != null)
                         {
-                            string.Format("OnProvideCommands: Unhandled exception ({0}) in {1}.", exception.GetType(), target.ToString());
+                            System.Diagnostics.Trace.WriteLine(string.Format("OnProvideCommands: Unhandled exception ({0}) in {1}.", exception.GetType(), target.ToString()));
                         }
                     }
                 }
@@ -434,15 +440,15 @@ namespace torneTec.PlatformManagement.FeatureProvider
                         object target = handler == null ? null : handler.Target;
                         if (target != null)
                         {
-                            string.Format("OnProvideCommands: Unhandled exception ({0}) in {1}.", exception.GetType(), target.ToString());
+                            System.Diagnostics.Trace.WriteLine(string.Format("OnProvideCommands: Unhandled exception ({0}) in {1}.", exception.GetType(), target.ToString()));
                         }
                     }
                 }
 
                 // Subscribers fill the plain lists, which are copied into the COM collections
                 // after all handlers ran. With no subscribers, the out collections stay empty and
-                // Default stays 0. Default is passed by value, so a handler cannot change the
-                // returned default.
+                // Default stays 0. A default set by a handler is read back from the arguments.
+                Default = e.Default;
                 foreach (string s in commandList)
                 {
                     Commands.Add(s);
@@ -473,7 +479,6 @@ namespace torneTec.PlatformManagement.FeatureProvider
             Keys = new Longs();
             IDs = new Longs();
             Default = 0;
-            // Default is passed by value here too, so the returned default is always 0.
             ProvideCommandsMultipleItemsEventArgs e = new ProvideCommandsMultipleItemsEventArgs(items, commandList, idList, keyList, Default);
             if (OnProvideCommandsMultipleItems != null)
             {
@@ -488,11 +493,12 @@ namespace torneTec.PlatformManagement.FeatureProvider
                         object target = handler == null ? null : handler.Target;
                         if (target != null)
                         {
-                            string.Format("OnProvideCommands: Unhandled exception ({0}) in {1}.", exception.GetType(), target.ToString());
+                            System.Diagnostics.Trace.WriteLine(string.Format("OnProvideCommands: Unhandled exception ({0}) in {1}.", exception.GetType(), target.ToString()));
                         }
                     }
                 }
 
+                Default = e.Default;
                 foreach (string s in commandList)
                 {
                     Commands.Add(s);
@@ -907,7 +913,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
                                 if (index == 5 || index == 6)
                                     index = index - 4 + icons.StateIconOffset;
                                 else
-                                    index = m_IconProvider.StateIconOffset;
+                                    index = icons.StateIconOffset;
                                 item.StateImage = index;
                             }
                         }

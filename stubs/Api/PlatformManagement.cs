@@ -428,7 +428,7 @@ namespace torneTec.InterfaceDefinitions.PlatformManagement
         public List<string> Commands { get; private set; }
         public List<int> Ids { get; private set; }
         public List<int> Keys { get; private set; }
-        public int Default { get; private set; }
+        public int Default { get; set; }
     }
 
     public class CommandMultipleItemsEventArgs
@@ -458,7 +458,7 @@ namespace torneTec.InterfaceDefinitions.PlatformManagement
         public List<string> Commands { get; private set; }
         public List<int> Ids { get; private set; }
         public List<int> Keys { get; private set; }
-        public int Default { get; private set; }
+        public int Default { get; set; }
     }
 
     public class ProvideWizardPagesEventArgs
