@@ -131,16 +131,16 @@ namespace torneTec.PlatformManagement.FeatureProvider
                // or "" when there is not. Arrays shorter than 2 produce no row.
                foreach (PlatformType pt in supportedPlatforms.Keys)
                {
-                  string[] sdv = null;
-                  if (supportedPlatforms.TryGetValue(pt, out sdv))
+                  string[] platformEntry = null;
+                  if (supportedPlatforms.TryGetValue(pt, out platformEntry))
                   {
-                     if (sdv.Length == 2)
+                     if (platformEntry.Length == 2)
                      {
-                        availablePlatforms.Add(new Object[] { (int)pt, sdv[1], "" });
+                        availablePlatforms.Add(new Object[] { (int)pt, platformEntry[1], "" });
                      }
-                     else if (sdv.Length > 2)
+                     else if (platformEntry.Length > 2)
                      {
-                        availablePlatforms.Add(new Object[] { (int)pt, sdv[1], sdv[2] });
+                        availablePlatforms.Add(new Object[] { (int)pt, platformEntry[1], platformEntry[2] });
                      }
                   }
                }
@@ -171,12 +171,12 @@ namespace torneTec.PlatformManagement.FeatureProvider
                {
                   bool show = false;
 
-                  object existingPlatformPurpose;
+                  object existingPlatformMembership;
                   // The membership value is only compared when it is stored as an int. Other types
                   // leave the platform hidden.
-                  if ((existingPlatformsAtDatabase[existingPlatformName] as IPlatformProperties).GetProperty(PlatformProperty.ProjectExperimentMembership, out existingPlatformPurpose))
+                  if ((existingPlatformsAtDatabase[existingPlatformName] as IPlatformProperties).GetProperty(PlatformProperty.ProjectExperimentMembership, out existingPlatformMembership))
                   {
-                     if (existingPlatformPurpose.GetType() == typeof(int) && existingPlatformPurpose != null)
+                     if (existingPlatformMembership.GetType() == typeof(int) && existingPlatformMembership != null)
                      {
                         // Which existing platforms are offered depends on purpose and on the
                         // stored membership value. Purposes 0 and 1 list platforms whose
@@ -186,14 +186,14 @@ namespace torneTec.PlatformManagement.FeatureProvider
                         {
                            case 0:
                            case 1:
-                                if (((int)DeviceMembershipValue.DeviceMembershipV3 == (int)existingPlatformPurpose) ||
-                                    ((int)DeviceMembershipValue.DeviceMembershipV2 == (int)existingPlatformPurpose))
+                                if (((int)DeviceMembershipValue.DeviceMembershipV3 == (int)existingPlatformMembership) ||
+                                    ((int)DeviceMembershipValue.DeviceMembershipV2 == (int)existingPlatformMembership))
                                  {
                                     show = true;
                                  }
                               break;
                            case 2:
-                              if ((int)DeviceMembershipValue.DeviceMembershipV3 == (int)existingPlatformPurpose)
+                              if ((int)DeviceMembershipValue.DeviceMembershipV3 == (int)existingPlatformMembership)
                               {
                                  show = true;
                               }
@@ -611,10 +611,10 @@ namespace torneTec.PlatformManagement.FeatureProvider
 
          if (null != prop)
          {
-            object tmp;
+            object currentMembership;
             // The current value is read but does not influence the new value, which is derived
             // from the two flags alone.
-            prop.GetProperty(PlatformProperty.ProjectExperimentMembership, out tmp);
+            prop.GetProperty(PlatformProperty.ProjectExperimentMembership, out currentMembership);
 
             // Membership encoding: in experiment and project gives V2, in experiment only gives
             // V1, in project only gives V3, and in neither gives V0. Filters and handlers
@@ -913,11 +913,11 @@ namespace torneTec.PlatformManagement.FeatureProvider
 
             foreach (IPlatformProperties platform in platforms)
             {
-               object tmp;
-               platform.GetProperty(PlatformProperty.ProjectExperimentMembership, out tmp);
+               object membership;
+               platform.GetProperty(PlatformProperty.ProjectExperimentMembership, out membership);
                // This cast assumes the membership property holds a DeviceMembershipValue or a
                // compatible boxed value.
-               if ((DeviceMembershipValue)tmp == DeviceMembershipValue.DeviceMembershipV1)
+               if ((DeviceMembershipValue)membership == DeviceMembershipValue.DeviceMembershipV1)
                {
                   (m_FeatureManager.GetPlatformObjectAccess() as IPlatformObjectAccess).AddHiddenPlatformObject((platform as IPlatformObject).PoName);
                }
@@ -1121,11 +1121,11 @@ namespace torneTec.PlatformManagement.FeatureProvider
                   if (null != platformProperties)
                   {
                      // if the platform is not simulated then a hefile is needed
-                     object platformType;
-                     platformProperties.GetProperty(PlatformProperty.IsSimulated, out platformType);
+                     object isSimulated;
+                     platformProperties.GetProperty(PlatformProperty.IsSimulated, out isSimulated);
                      // The hex file page is attached only when IsSimulated is stored as a bool and
                      // is false. A missing or non-bool value adds no page.
-                     if ((platformType is bool) && (false == (bool)platformType))
+                     if ((isSimulated is bool) && (false == (bool)isSimulated))
                      {
                         IPlatformManagementControl selectHexFilePage = m_ObjFactory.CreateFromQualifiedName<IPlatformManagementControl>(ObjectFactoryTypeNames.SelectHexFileControl);
                         ISelectHexFilePropertyObject selectHexFilePropertyObject = m_ObjFactory.CreateFromQualifiedName<ISelectHexFilePropertyObject>(ObjectFactoryTypeNames.SelectHexFilePropertyObject);
@@ -1601,12 +1601,12 @@ namespace torneTec.PlatformManagement.FeatureProvider
             IPlatformProperties prop = e.PlatformObject as IPlatformProperties;
             if (null != prop)
             {
-               object tmp;
-               prop.GetProperty(PlatformProperty.ProjectExperimentMembership, out tmp);
+               object membership;
+               prop.GetProperty(PlatformProperty.ProjectExperimentMembership, out membership);
 
                // Check if the added platform is a platform which has to be represented by anew experiment tree item
-               bool projectMember = ((DeviceMembershipValue)tmp == DeviceMembershipValue.DeviceMembershipV3) || ((DeviceMembershipValue)tmp == DeviceMembershipValue.DeviceMembershipV2);
-               bool experimentMember = ((DeviceMembershipValue)tmp == DeviceMembershipValue.DeviceMembershipV1) || ((DeviceMembershipValue)tmp == DeviceMembershipValue.DeviceMembershipV2);
+               bool projectMember = ((DeviceMembershipValue)membership == DeviceMembershipValue.DeviceMembershipV3) || ((DeviceMembershipValue)membership == DeviceMembershipValue.DeviceMembershipV2);
+               bool experimentMember = ((DeviceMembershipValue)membership == DeviceMembershipValue.DeviceMembershipV1) || ((DeviceMembershipValue)membership == DeviceMembershipValue.DeviceMembershipV2);
 
                if (projectMember)
                {
@@ -1667,11 +1667,11 @@ namespace torneTec.PlatformManagement.FeatureProvider
             IPlatformProperties prop = e.PlatformObject as IPlatformProperties;
             if (null != prop)
             {
-               object tmp;
-               prop.GetProperty(PlatformProperty.ProjectExperimentMembership, out tmp);
+               object membership;
+               prop.GetProperty(PlatformProperty.ProjectExperimentMembership, out membership);
                // Check if the added platform is a platform which has to be represented by a new experiment tree item
-               bool projectMember = ((DeviceMembershipValue)tmp == DeviceMembershipValue.DeviceMembershipV3) || ((DeviceMembershipValue)tmp == DeviceMembershipValue.DeviceMembershipV2);
-               bool experimentMember = ((DeviceMembershipValue)tmp == DeviceMembershipValue.DeviceMembershipV1) || ((DeviceMembershipValue)tmp == DeviceMembershipValue.DeviceMembershipV2);
+               bool projectMember = ((DeviceMembershipValue)membership == DeviceMembershipValue.DeviceMembershipV3) || ((DeviceMembershipValue)membership == DeviceMembershipValue.DeviceMembershipV2);
+               bool experimentMember = ((DeviceMembershipValue)membership == DeviceMembershipValue.DeviceMembershipV1) || ((DeviceMembershipValue)membership == DeviceMembershipValue.DeviceMembershipV2);
 
                if (projectMember)
                {

@@ -107,7 +107,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
     /// </summary>
     void m_ProjectExperimentSupport_OnCommand(ref CommandEventArgs e)
     {
-      IDSNavigatorItem navigator = e.NavigatorItem as IDSNavigatorItem;
+      IDSNavigatorItem navigatorItem = e.NavigatorItem as IDSNavigatorItem;
       if (m_commandMapping.ContainsKey(e.CommandID))
       {
         e.CommandHandled = true;
@@ -120,17 +120,17 @@ namespace torneTec.PlatformManagement.FeatureProvider
           {
             // eRTPlattform items hold a description file that the parser resolves to the
             // application path; eRTFPlatform items are loaded from their own storage path.
-            switch ((NavigatorItems)navigator.Type)
+            switch ((NavigatorItems)navigatorItem.Type)
             {
               case NavigatorItems.eRTPlattform:
                 if (null != m_SDFParser)
                 {
-                  string path = m_SDFParser.GetTargetPath(navigator.StoragePath + "\\" + navigator.Name);
+                  string path = m_SDFParser.GetTargetPath(navigatorItem.StoragePath + "\\" + navigatorItem.Name);
                   automation.DownloadRtApplicationWithDialogs(path, false);
                 }
                 break;
               case NavigatorItems.eRTFPlatform:
-                automation.DownloadRtApplicationWithDialogs(navigator.StoragePath + "\\" + navigator.Name, false);
+                automation.DownloadRtApplicationWithDialogs(navigatorItem.StoragePath + "\\" + navigatorItem.Name, false);
                 break;
             }
           }
@@ -156,14 +156,14 @@ namespace torneTec.PlatformManagement.FeatureProvider
     /// </summary>
     void m_ProjectExperimentSupport_OnProvideCommands(ref ProvideCommandsEventArgs e)
     {
-      IDSNavigatorItem navigator = e.NavigatorItem as IDSNavigatorItem;
-      if ((NavigatorItems)navigator.Type == NavigatorItems.eRTPlattform ||
-        (NavigatorItems)navigator.Type == NavigatorItems.eRTFPlatform)
+      IDSNavigatorItem navigatorItem = e.NavigatorItem as IDSNavigatorItem;
+      if ((NavigatorItems)navigatorItem.Type == NavigatorItems.eRTPlattform ||
+        (NavigatorItems)navigatorItem.Type == NavigatorItems.eRTFPlatform)
       {
         // IDs start at 10 on each call, so with two platforms the commands get IDs 10 and 11 and
         // overwrite any earlier mapping for those IDs.
-        int currCommand = command;
-        if (navigator.ComponentName.Equals("BuildManager"))
+        int currCommand = m_FirstCommandId;
+        if (navigatorItem.ComponentName.Equals("BuildManager"))
         {
           foreach (IPlatformAutomation2 automation in m_HILAdapter)
           {
@@ -191,7 +191,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
     }
     #endregion //Events
 
-    private const int command = 10;
+    private const int m_FirstCommandId = 10;
     private int m_subModuleID = int.Parse(Resources.IDS_SUBMODULENUMBER);
 
     #endregion // Private

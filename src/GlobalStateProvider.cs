@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using torneTec.InterfaceDefinitions.PlatformManagement;
-using GlobalStateManagerDataSink = torneTec.GlobalStateManagerInternalLib5._GlobalStateManager;
 using GlobalStateLib = torneTec.GlobalStateManagerInternalLib5;
 using torneTec.Common.ServiceProviderInterfaces;
 using System.Diagnostics;

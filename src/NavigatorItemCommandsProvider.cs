@@ -180,10 +180,10 @@ namespace torneTec.PlatformManagement.FeatureProvider
         {
             // Only IDSNavigatorItem4 items get commands. All other items leave the event arguments
             // untouched.
-            if (e.NavigatorItem is IDSNavigatorItem4 oMyNavItem)
+            if (e.NavigatorItem is IDSNavigatorItem4 navigatorItem)
             {
                 // insert commands to the platform items of the navigator tree
-                if (oMyNavItem.Type == (int)DSRootNavigatorItemTypes.PLATFORM_TYPE || oMyNavItem.Type == (int)DSRootNavigatorItemTypes.PM_GROUP_MEMBER)
+                if (navigatorItem.Type == (int)DSRootNavigatorItemTypes.PLATFORM_TYPE || navigatorItem.Type == (int)DSRootNavigatorItemTypes.PM_GROUP_MEMBER)
                 {
                     // Recording the clicked platform as the selection lets later commands act on
                     // it. Failures here are ignored so that the menu is still built.
@@ -194,7 +194,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
                         {
                             // The AddPlatform provider takes priority. The selected-platform
                             // provider is used only when it is absent.
-                            addPlatformProvider.AddPlatformPoInternal.PlatformName = oMyNavItem.Name;
+                            addPlatformProvider.AddPlatformPoInternal.PlatformName = navigatorItem.Name;
                         }
                         else
                         {
@@ -202,7 +202,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
                             ISelectedPlatformProvider selectPlatformProvider = m_FeatureManager.GetFeature("SelectedPlatformProvider") as ISelectedPlatformProvider;
                             if (selectPlatformProvider != null)
                             {
-                                selectPlatformProvider.SetSelectedPlatform(oMyNavItem.Name, "Device", SelectionChangedOriginator.NAVIGATOR_TREE);
+                                selectPlatformProvider.SetSelectedPlatform(navigatorItem.Name, "Device", SelectionChangedOriginator.NAVIGATOR_TREE);
                             }
                         }
                     }
@@ -220,14 +220,14 @@ namespace torneTec.PlatformManagement.FeatureProvider
                     e.Ids.Add((int)SupportedProjectExperimentCommands.CONFIGUREPLATFORM);
                     e.Keys.Add((int)CMenuKeys.NOCMDKEY);
 
-                    IPlatformObject platformObj = PlatformHelper.GetPlatformObject(oMyNavItem.Name);
+                    IPlatformObject platformObj = PlatformHelper.GetPlatformObject(navigatorItem.Name);
 
-                    if (platformObj is IBasePlatform mpObj)
+                    if (platformObj is IBasePlatform basePlatform)
                     {
                         // The command id's sign encodes availability. The connect id is positive
                         // only when the connection to the device is shut down, and negative
                         // otherwise.
-                        ConnectionState state = (ConnectionState)mpObj.GetPlatformState((PlatformStates)PlatformStateDefinitions.CONNECTION);
+                        ConnectionState state = (ConnectionState)basePlatform.GetPlatformState((PlatformStates)PlatformStateDefinitions.CONNECTION);
 
                         if (state == ConnectionState.CONNECTIONTODEVICESHUTDOWN)
                         {
@@ -261,18 +261,18 @@ namespace torneTec.PlatformManagement.FeatureProvider
                     // Device-specific entries always come after the fixed commands.
                     InsertDeviceSpecificCommands(ref e);
                 } //if PLATFORM_TYPE PM_GROUP_MEMBER
-                else if (oMyNavItem.Type == (int)DSRootNavigatorItemTypes.PLATFORM_MANAGEMENT_ROOT_ITEM)
+                else if (navigatorItem.Type == (int)DSRootNavigatorItemTypes.PLATFORM_MANAGEMENT_ROOT_ITEM)
                 {
                     e.Commands.Add(Res.ID_CMD_ADDPLATFORM);
                     e.Ids.Add((int)SupportedProjectExperimentCommands.ADDPLATFORM);
                     e.Keys.Add((int)CMenuKeys.NOCMDKEY);
                 }
-                else if (oMyNavItem.Type == (int)DSRootNavigatorItemTypes.PM_GROUP)
+                else if (navigatorItem.Type == (int)DSRootNavigatorItemTypes.PM_GROUP)
                 {
-                    IDSNavigatorItem4 pmgrpnavitem = ProjectExperimentHelper.GetPlatformManagementRootItem() as IDSNavigatorItem4;
+                    IDSNavigatorItem4 platformManagementRootItem = ProjectExperimentHelper.GetPlatformManagementRootItem() as IDSNavigatorItem4;
                     // A group item offers Add Platform only when it is the experiment's
                     // platform-management root item.
-                    if (oMyNavItem.Equals(pmgrpnavitem))
+                    if (navigatorItem.Equals(platformManagementRootItem))
                     {
                         e.Commands.Add(Res.ID_CMD_ADDPLATFORM);
                         e.Ids.Add((int)SupportedProjectExperimentCommands.ADDPLATFORM);

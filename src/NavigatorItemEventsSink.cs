@@ -151,7 +151,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
 
         #endregion IIDSNavigatorItemEventsHandlingConnectionPointImplementation
 
-        #region Member Inplementation
+        #region Member Implementation
         public ItemChangedHandler ItemChangedFunctor
         {
             set { m_ItemChangedFunctor = value; }
@@ -188,7 +188,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
             set { m_ItemVisibleFunctor = value; }
         }
 
-        #endregion Member Inplementation
+        #endregion Member Implementation
 
         #region Member Variables
 

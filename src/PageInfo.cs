@@ -10,9 +10,9 @@ namespace torneTec.PlatformManagement.FeatureProvider
     /// </summary>
     internal class PageInfo : IPageInfo
     {
-        internal PageInfo(Object propObject, int pagePriotity)
+        internal PageInfo(Object propObject, int pagePriority)
         {
-            m_Priority = pagePriotity;
+            m_Priority = pagePriority;
             m_PropertyObject = propObject;
         }
 

@@ -223,9 +223,9 @@ namespace torneTec.PlatformManagement.FeatureProvider
                     bHasSeeker = true;
 
                     // Only the first seeker in dictionary order is returned.
-                    foreach (IPlatformObject platformObjectX in poPlatform.Values)
+                    foreach (IPlatformObject seekerObject in poPlatform.Values)
                     {
-                        seeker = platformObjectX;
+                        seeker = seekerObject;
                         break;
                     }
                 }
@@ -385,13 +385,13 @@ namespace torneTec.PlatformManagement.FeatureProvider
             {
                 string parentName = "Device";
                 string nodeName = null;
-                string case_nodeName;
+                string nodeText;
                 long numberOfElements = 0;
 
                 nodes.GetFirstSubNode(parentName, ref numberOfElements, ref nodeName);
-                nodes.GetNodeText(nodeName, out case_nodeName);
+                nodes.GetNodeText(nodeName, out nodeText);
 
-                if (case_nodeName.Equals(displayName))
+                if (nodeText.Equals(displayName))
                 {
                     childNodeName = nodeName;
                 }
@@ -404,12 +404,12 @@ namespace torneTec.PlatformManagement.FeatureProvider
                     {
                         nCount--;
 
-                        case_nodeName = null;
+                        nodeText = null;
                         nodeName = null;
                         nodes.GetNextSubNode(parentName, ref numberOfElements, ref nodeName);
-                        nodes.GetNodeText(nodeName, out case_nodeName);
+                        nodes.GetNodeText(nodeName, out nodeText);
 
-                        if (case_nodeName.Equals(displayName))
+                        if (nodeText.Equals(displayName))
                         {
                             childNodeName = nodeName;
                         }

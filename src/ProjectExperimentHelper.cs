@@ -44,7 +44,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
                 // Appends to any existing targets rather than replacing them.
                 navigatorItem.Targets = navigatorItem.Targets + "Device::" + platform.PoName;
 
-                int text = 0;
+                int treeIconIndex = 0;
                 int stateImageIndex = 0;
                 string sDisplayName = "";
 
@@ -52,7 +52,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
                 // 0, and state image 0.
                 if (platform.PoInternalInterfaces is INavigatorNodes nodes)
                 {
-                    nodes.GetNodeTreeIcon("Device", out text);
+                    nodes.GetNodeTreeIcon("Device", out treeIconIndex);
                     nodes.GetNodeStateOverlay("Device", out stateImageIndex);
 
                     if (stateImageIndex == (int)StateIconIndex.CONNECTED_TO_DEVICES || stateImageIndex == (int)StateIconIndex.CONNECTIONTODEVICESHUTDOWN)
@@ -72,7 +72,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
 
                 navigatorItem.DisplayName = sDisplayName;
                 // The icon index is relative to the caller's image list, so the offset is added.
-                navigatorItem.Icon = text + iconOffset;
+                navigatorItem.Icon = treeIconIndex + iconOffset;
                 navigatorItem.StateImage = stateImageIndex;
             }
             return navigatorItem;
@@ -113,13 +113,13 @@ namespace torneTec.PlatformManagement.FeatureProvider
                     result.UserDataLong = (int)platform.ProvidedPlatformType;
                     result.Targets = result.Targets + "Device::" + platform.PoName;
 
-                    int text = 0;
+                    int treeIconIndex = 0;
                     int stateImageIndex = 0;
                     string sDisplayName = "";
 
                     if (platform.PoInternalInterfaces is INavigatorNodes nodes)
                     {
-                        nodes.GetNodeTreeIcon("Device", out text);
+                        nodes.GetNodeTreeIcon("Device", out treeIconIndex);
                         nodes.GetNodeStateOverlay("Device", out stateImageIndex);
 
                         if (stateImageIndex == (int)StateIconIndex.CONNECTED_TO_DEVICES || stateImageIndex == (int)StateIconIndex.CONNECTIONTODEVICESHUTDOWN)
@@ -135,7 +135,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
                     }
 
                     result.DisplayName = sDisplayName;
-                    result.Icon = text + iconOffset;
+                    result.Icon = treeIconIndex + iconOffset;
                     result.StateImage = stateImageIndex;
                 }
             }
@@ -211,8 +211,8 @@ namespace torneTec.PlatformManagement.FeatureProvider
                 {
                     string compName = PlatformManagementConstants.GetComponentName();
                     // Root items are keyed by the component name with its spaces removed.
-                    string compNameWhitSpaces = compName.Replace(" ", "");
-                    return experiment.GetRootItem(compNameWhitSpaces, "");
+                    string compNameWithoutSpaces = compName.Replace(" ", "");
+                    return experiment.GetRootItem(compNameWithoutSpaces, "");
                 }
             }
             return null;

@@ -671,11 +671,11 @@ namespace torneTec.PlatformManagement.FeatureProvider
         /// <returns>true, if platform is in stream</returns>
         public bool IsPlatformNameInStream(object stream, string name)
         {
-            torneTec.Common.Serialization.IDSSerialize x = stream as torneTec.Common.Serialization.IDSSerialize;
+            torneTec.Common.Serialization.IDSSerialize serializeStream = stream as torneTec.Common.Serialization.IDSSerialize;
 
             // The argument is checked before the cast, so a non-null stream of another type
             // reaches the helper as null.
-            return stream != null ? ProjectExperimentHelper.IsPlatformNameInStream(x, name) : false;
+            return stream != null ? ProjectExperimentHelper.IsPlatformNameInStream(serializeStream, name) : false;
         }
 
         /// <summary>
@@ -1154,8 +1154,8 @@ namespace torneTec.PlatformManagement.FeatureProvider
         public IPlatformObject GetMpGroupParent(object navigatorItem)
         {
             // This returns null for a top-level item that has no parent.
-            IDSNavigatorItem parentNavigatorItam = (navigatorItem as IDSNavigatorItem).Parent;
-            return parentNavigatorItam != null ? GetCorrespondingPlatformObject(parentNavigatorItam) : null;
+            IDSNavigatorItem parentNavigatorItem = (navigatorItem as IDSNavigatorItem).Parent;
+            return parentNavigatorItem != null ? GetCorrespondingPlatformObject(parentNavigatorItem) : null;
         }
 
         /// <summary>

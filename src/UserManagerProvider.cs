@@ -57,11 +57,11 @@ namespace torneTec.PlatformManagement.FeatureProvider
             this.m_FeatureManager = (IFeatureManager)featureManager;
             // Serializer registration waits for the connect event instead of happening here in
             // Create.
-            IComponentStateEvents temp = (IComponentStateEvents)m_FeatureManager;
-            if (temp != null)
+            IComponentStateEvents poStates = (IComponentStateEvents)m_FeatureManager;
+            if (poStates != null)
             {
-                temp.OnConnectToOtherComponents += new EventHandler<ComponentStateEventArgs>(poStates_OnConnectToOtherComponents);
-                temp.OnRemoveComponentConnections += new EventHandler<ComponentStateEventArgs>(poStates_OnRemoveComponentConnections);
+                poStates.OnConnectToOtherComponents += new EventHandler<ComponentStateEventArgs>(poStates_OnConnectToOtherComponents);
+                poStates.OnRemoveComponentConnections += new EventHandler<ComponentStateEventArgs>(poStates_OnRemoveComponentConnections);
             }
             // Always reports success; the registration that can fail happens later, in the connect
             // handler.

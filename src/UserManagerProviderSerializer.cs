@@ -94,8 +94,8 @@ namespace torneTec.PlatformManagement.FeatureProvider
                 {
                     // The name is passed by a ref copy, so a callee that writes through the ref
                     // cannot change the field.
-                    string temp = m_regKeyPlatformManagement;
-                    Stream.OpenSection(ref temp);
+                    string sectionName = m_regKeyPlatformManagement;
+                    Stream.OpenSection(ref sectionName);
 
                     if (m_UserManagerProvider != null)
                     {
