@@ -500,7 +500,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
 
                            IDSNavigatorItem root = project.GetRootItem("PlatformManagement", "");
 
-                           project.AddItem((IDSNavigatorItem)projectItem, root);
+                           project.AddItem(projectItem, root);
                            addedToProject = true;
                         }
                      }
@@ -515,13 +515,13 @@ namespace torneTec.PlatformManagement.FeatureProvider
                         // store the tree ID of the project item to the experiment item if available
                         if (null != projectItem)
                         {
-                           experimentItem.LinkedItem = (IDSNavigatorItem)projectItem;
+                           experimentItem.LinkedItem = projectItem;
                            experimentItem.ExtendedFlags = (int)IDSNavigatorItemLinkFlag.LI_GLOBAL;
                         }
                         
                         IDSNavigatorItem root = currentExperiment.GetRootItem("PlatformManagement", "");
 
-                        currentExperiment.AddItem((IDSNavigatorItem)experimentItem, root);
+                        currentExperiment.AddItem(experimentItem, root);
                         addedToExperiment = true;
                      }
 
@@ -1199,7 +1199,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
                   {
                      // The returned button is not inspected. The outcome reaches this class
                      // through the control Apply and Cleanup events.
-                     IntPtr button = propSheetWrapper.DoModal();
+                     propSheetWrapper.DoModal();
                   }
                   catch (System.Runtime.InteropServices.SEHException exception)
                   {
@@ -1254,7 +1254,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
             int state;
             gsProvider.GetGlobalState(GlobalState.gsPersonality, out state);
             // Only instrumentation mode counts as online.
-            isOnline = state == (int)AppMode.InstrumenationMode ? true : false;
+            isOnline = state == (int)AppMode.InstrumenationMode;
          }
          return isOnline;
       }
@@ -1621,7 +1621,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
                      IDSProject project = ProjectExperimentHelper.GetActiveProject();
                      if (null != project)
                      {
-                        project.AddItem((IDSNavigatorItem)childItem, (IDSNavigatorItem)newProjectItem);
+                        project.AddItem(childItem, newProjectItem);
                      }
                   }
                }
@@ -1638,7 +1638,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
                      IDSExperiment experiment = ProjectExperimentHelper.GetActiveExperiment();
                      if (null != experiment)
                      {
-                        experiment.AddItem((IDSNavigatorItem)experimentItem, (IDSNavigatorItem)newExperimentItem);
+                        experiment.AddItem(experimentItem, newExperimentItem);
                      }
                   }
                }
@@ -1682,7 +1682,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
                      IDSProject project = ProjectExperimentHelper.GetActiveProject();
                      if (null != project)
                      {
-                        project.RemoveItem((IDSNavigatorItem)oldProjectItem);
+                        project.RemoveItem(oldProjectItem);
                      }
                   }
                }
@@ -1695,7 +1695,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
                      IDSExperiment experiment = ProjectExperimentHelper.GetActiveExperiment();
                      if (null != experiment)
                      {
-                        experiment.RemoveItem((IDSNavigatorItem)oldExperimentItem);
+                        experiment.RemoveItem(oldExperimentItem);
                      }
                   }
                }

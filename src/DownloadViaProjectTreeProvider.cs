@@ -141,8 +141,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
         }
         else
         {
-          Messages.IDS_ProjectExperimentDownloadHWLost erg = new Messages.IDS_ProjectExperimentDownloadHWLost();
-          m_msgHandler.SubmitMessage(erg, null, null);
+          m_msgHandler.SubmitMessage(new Messages.IDS_ProjectExperimentDownloadHWLost(), null, null);
         }
       }
       // Clearing here makes every mapping valid for one command only, so a stale ID from an older

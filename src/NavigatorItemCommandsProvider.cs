@@ -151,7 +151,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
         public long VerifyConfiguration()
         {
             // Zero is always returned as the configuration status.
-            return (long)0;
+            return 0;
         }
         #endregion
 

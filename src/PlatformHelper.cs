@@ -109,9 +109,9 @@ namespace torneTec.PlatformManagement.FeatureProvider
                 // dictionary would invalidate the enumerator.
                 ArrayList cleanKeys = new ArrayList(allPlatformInstances.Count);
                 cleanKeys.AddRange(allPlatformInstances.Keys);
-                foreach (Object key in cleanKeys)
+                foreach (string key in cleanKeys)
                 {
-                    SetPlatformMembershipProperty((string)key, experimentClosing, projectClosing);
+                    SetPlatformMembershipProperty(key, experimentClosing, projectClosing);
                 }
             }
         }
@@ -216,7 +216,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
             {
                 // Looks up objects of kind 1 that provide the same platform type; any such object
                 // counts as a seeker.
-                Dictionary<string, IPlatformObject> poPlatform = platformAccess.GetPlatformObjectsByType(1, (long)(int)platformObject.ProvidedPlatformType) as Dictionary<string, IPlatformObject>;
+                Dictionary<string, IPlatformObject> poPlatform = platformAccess.GetPlatformObjectsByType(1, (long)platformObject.ProvidedPlatformType) as Dictionary<string, IPlatformObject>;
 
                 if (poPlatform.Count > 0)
                 {
@@ -332,7 +332,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
             // found one.
             if (poAccess != null && PlatformHasSeeker(platformName, poAccess, out platformObject) && platformObject.PoActive)
             {
-                IBasePlatform poBasePlatform = GetPlatformObject(platformName) as torneTec.InterfaceDefinitions.PlatformManagement.IBasePlatform;
+                IBasePlatform poBasePlatform = GetPlatformObject(platformName) as IBasePlatform;
 
                 if (poBasePlatform != null)
                 {

@@ -573,7 +573,6 @@ namespace torneTec.PlatformManagement.FeatureProvider
         /// </summary>
         public static bool IsPlatformInAnyExperiment(string platformName, out string[] experimentNames)
         {
-            bool isInExperiment = true;
             bool inUse = false;
             experimentNames = new string[0];
 
@@ -597,7 +596,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
                             // number of matching experiments.
                             Array.Resize(ref experimentNames, experimentNames.Length + 1);
                             experimentNames[experimentNames.Length - 1] = experiment.Name;
-                            inUse |= isInExperiment;
+                            inUse = true;
                         }
                     }
                 }

@@ -505,7 +505,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
                 }
                 foreach (int i in idList)
                 {
-                    IDs.Add((int)i);
+                    IDs.Add(i);
                 }
                 foreach (int i in keyList)
                 {
@@ -648,8 +648,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
         /// <returns>true, if the platformObject is in the active experiment</returns>
         public bool IsPlatformInExperiment(IPlatformObject platformObject)
         {
-            IPlatformObject po = platformObject as IPlatformObject;
-            return po != null ? ProjectExperimentHelper.IsPlatformInExperiment(po) : false;
+            return platformObject != null ? ProjectExperimentHelper.IsPlatformInExperiment(platformObject) : false;
         }
 
         /// <summary>
@@ -659,8 +658,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
         /// <returns>true, if platformObject is in the active project</returns>
         public bool IsPlatformInProject(IPlatformObject platformObject)
         {
-            IPlatformObject po = platformObject as IPlatformObject;
-            return po != null ? ProjectExperimentHelper.IsPlatformInProject(po) : false;
+            return platformObject != null ? ProjectExperimentHelper.IsPlatformInProject(platformObject) : false;
         }
 
         /// <summary>

@@ -30,8 +30,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
             {
                 // Resolved anew on every get and never cached here, so callers hold the result
                 // instead of reading the property repeatedly.
-                ISpServiceProvider provider = Factory.CreateObjectQualified<ISpServiceProvider>(ObjectFactoryTypeNames.ServiceProvider, false);
-                return provider;
+                return Factory.CreateObjectQualified<ISpServiceProvider>(ObjectFactoryTypeNames.ServiceProvider, false);
             }
         }
     }

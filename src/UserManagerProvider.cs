@@ -170,7 +170,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
                 {
                     // Gives the serializer a way back to this provider, so stream callbacks turn
                     // into Serialize and Deserialize events.
-                    m_Serializer.SetUserManagerProvider(this as IUserManagerInternal);
+                    m_Serializer.SetUserManagerProvider(this);
                 }
             }
             catch (System.Exception ex)
