@@ -1550,7 +1550,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
             ((IPlatformProperties)newPlatform).GetProperty(PlatformProperty.ProjectExperimentMembership, out membership);
             // A platform that ended up in neither project nor experiment (membership 0) is removed
             // again, but only if its connection state is obsolete.
-            if (typeof(int) == membership.GetType() && 0 == (int)membership)
+            if (typeof(int) == membership.GetType() && (int)DeviceMembershipValue.DeviceMembershipV0 == (int)membership)
             {
                object psCheck = (newPlatform as IBasePlatform).GetPlatformState(PlatformStates.psConnect);
                if (ConnectionState.csObsolete == (ConnectionState)psCheck)

@@ -94,7 +94,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
       // The direct cast throws if the feature exists but is of another type; a missing parser only
       // disables downloads for eRTPlattform items.
       m_SDFParser = (ISdfParser)m_FeatureManager.GetFeature("SdfParserProvider");
-      m_ProjectExperimentSupport = m_FeatureManager.GetFeature("ProjectExperimentSupport") as IProjectExperimentSupportEvents;
+      m_ProjectExperimentSupport = m_FeatureManager.GetFeature(PlatformManagementConstants.s_FeatureProviderProjectExperimentSupport) as IProjectExperimentSupportEvents;
       if (null != m_ProjectExperimentSupport)
       {
         m_ProjectExperimentSupport.OnProvideCommands += new OnProvideCommandsEventHandler(m_ProjectExperimentSupport_OnProvideCommands);

@@ -160,7 +160,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
                     // is not lost.
                     if (state.Equals(DeviceMembershipValue.NotInUseDeleteRecommended) == false)
                     {
-                        if (state.Equals(1))
+                        if (state.Equals((int)DeviceMembershipValue.DeviceMembershipV1))
                         {
                             platformProperties.SetProperty(PlatformProperty.DeviceMembership, DeviceMembershipValue.NotInUse);
 
@@ -178,7 +178,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
                                 }
                             }
                         }
-                        else if (state.Equals(2))
+                        else if (state.Equals((int)DeviceMembershipValue.DeviceMembershipV2))
                         {
                             // Set the value of the platform configuration to 3 (platform is not in use, delete recommended)
                             platformProperties.SetProperty(PlatformProperty.DeviceMembership, DeviceMembershipValue.NotInUseDeleteRecommended);

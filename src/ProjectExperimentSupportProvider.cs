@@ -789,7 +789,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
                         // StateIconOffset 40, overlay 6 becomes 42. Every other overlay falls back
                         // to StateIconOffset itself, so a new overlay value shows the base state
                         // image until it is added to this check.
-                        if (index == 5 || index == 6)
+                        if (index == (int)DeviceInterfacesLib.StateIconIndex.CONNECTED_TO_DEVICES || index == (int)DeviceInterfacesLib.StateIconIndex.CONNECTIONTODEVICESHUTDOWN)
                         {
                             index = index - 4 + m_IconProvider.StateIconOffset;
                         }
@@ -908,7 +908,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
                                 index += icons.IconOffset;
                                 item.Icon = index;
                                 prov.GetNodeStateOverlay("Device", out index);
-                                if (index == 5 || index == 6)
+                                if (index == (int)DeviceInterfacesLib.StateIconIndex.CONNECTED_TO_DEVICES || index == (int)DeviceInterfacesLib.StateIconIndex.CONNECTIONTODEVICESHUTDOWN)
                                     index = index - 4 + icons.StateIconOffset;
                                 else
                                     index = icons.StateIconOffset;
@@ -969,7 +969,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
                         index += platformIcon.IconOffset;
                         item.Icon = index;
                         prov.GetNodeStateOverlay("Device", out index);
-                        if (index == 5 || index == 6)
+                        if (index == (int)DeviceInterfacesLib.StateIconIndex.CONNECTED_TO_DEVICES || index == (int)DeviceInterfacesLib.StateIconIndex.CONNECTIONTODEVICESHUTDOWN)
                             index = index - 4 + platformIcon.StateIconOffset;
                         else
                             index = platformIcon.StateIconOffset;
@@ -987,7 +987,7 @@ namespace torneTec.PlatformManagement.FeatureProvider
                         index += platformIcon.IconOffset;
                         item.Icon = index;
                         prov.GetNodeStateOverlay("Device", out index);
-                        if (index == 5 || index == 6)
+                        if (index == (int)DeviceInterfacesLib.StateIconIndex.CONNECTED_TO_DEVICES || index == (int)DeviceInterfacesLib.StateIconIndex.CONNECTIONTODEVICESHUTDOWN)
                             index = index - 4 + platformIcon.StateIconOffset;
                         else
                             index = platformIcon.StateIconOffset;
