@@ -14,7 +14,7 @@ using Xunit;
 
 namespace torneTec.PlatformManagement.Tests
 {
-    /// <summary>Jobs 2-5 and the remembered type of job 14: the Add Platform wizard.</summary>
+    /// <summary>The Add Platform wizard, its pages and the remembered platform type.</summary>
     public class AddPlatformWizardTests : HostTestBase
     {
         private Dictionary<int, object> Pages(int purpose)

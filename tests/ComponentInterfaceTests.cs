@@ -14,7 +14,7 @@ using Xunit;
 
 namespace torneTec.PlatformManagement.Tests
 {
-    /// <summary>Jobs 14-18: the interfaces other components of the host call.</summary>
+    /// <summary>The interfaces other components of the host call.</summary>
     public class ComponentInterfaceTests : HostTestBase
     {
         private IProjectExperimentHelper Helper

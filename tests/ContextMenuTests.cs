@@ -10,7 +10,7 @@ using Xunit;
 
 namespace torneTec.PlatformManagement.Tests
 {
-    /// <summary>Jobs 6, 7, 12 and 13: context menus, platform commands, download, tree icons.</summary>
+    /// <summary>Context menus, platform commands, download, tree icons.</summary>
     public class ContextMenuTests : HostTestBase
     {
         private const int Add = (int)SupportedProjectExperimentCommands.ADDPLATFORM;

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace torneTec.PlatformManagement.Tests
 {
-    /// <summary>Jobs 8-11 and 19: deleting items, validation, switches, group members, cleanup.</summary>
+    /// <summary>Deleting items, validation, switches, group members, cleanup.</summary>
     public class RemovalTests : HostTestBase
     {
         private IAddPlatformProvider AddPlatform { get { return Feature<IAddPlatformProvider>("AddPlatform"); } }

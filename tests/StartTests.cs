@@ -5,7 +5,7 @@ using Xunit;
 
 namespace torneTec.PlatformManagement.Tests
 {
-    /// <summary>Job 1: load and connect.</summary>
+    /// <summary>Load and connect.</summary>
     public class StartTests : HostTestBase
     {
         [Fact]
